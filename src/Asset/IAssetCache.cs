@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Fensalix.Asset
+{
+    public interface IAssetCache
+    {
+        GameObject InstantiateMenuObject(string path, Transform parent);
+    }
+}
