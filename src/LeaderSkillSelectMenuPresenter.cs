@@ -17,6 +17,12 @@ namespace Fensalix.BoardGame.Animals.Controller
     /// </summary>
     internal sealed class LeaderSkillSelectMenuPresenter : MenuPresenterNonObject
     {
+        public LeaderSkillSelectMenuPresenter(ILeaderSkillsView leaderSkillsView, IReadOnlyList<ILeaderSkillMaster> selectableLeaderSkills, Transform parent) : base(parent)
+        {
+            m_LeaderSkillsView = leaderSkillsView;
+            m_SelectableLeaderSkills = selectableLeaderSkills;
+        }
+
         protected override GameObject InstantiateViewObject(Transform parent)
         {
             return ServiceLocator.Resolve<IAssetCache>().InstantiateMenuObject(@"BoardGame/Animals/LeaderSkillSelectMenu", parent);

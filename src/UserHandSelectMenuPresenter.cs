@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Fensalix.BoardGame.Animals.Controller
 {
     /// <summary>
-    /// Hand-card picker. Emits Position1 plus the decided index, or Pass.
+    /// Hand-card picker. Emits HandDecide plus the decided index, or Pass.
     /// </summary>
     internal class UserHandSelectMenuPresenter : MenuPresenterComponent
     {
@@ -21,9 +21,9 @@ namespace Fensalix.BoardGame.Animals.Controller
             View.ProcessOtherKeyInput = ProcessOtherKeyInput;
             View.Decided.Subscribe(index =>
             {
-                // Relies on the HandSelectResult positions being consecutive values starting at
-                // Position1. Example: index 2 becomes Position1+2.
-                m_Result.OnNext((HandSelectResult)((int)HandSelectResult.Position1 + index));
+                // Hand positions are HandDecide plus the index. Example: index 2 becomes
+                // HandDecide+2.
+                m_Result.OnNext((HandSelectResult)((int)HandSelectResult.HandDecide + index));
             }).AddTo(this);
         }
 

@@ -266,7 +266,7 @@ namespace Fensalix.BoardGame.Animals.Controller
                     m_LeaderSkillResultSubject = null;
                 }).AddTo(m_Disposable);
             
-            menuPresenter.Enter().Forget();
+            menuPresenter.Enter(0).Forget();
         }
 
         private void ShowInstructionHandSelect(int selectingIndex)
