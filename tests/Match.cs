@@ -28,6 +28,7 @@ namespace Fensalix.BoardGame.Animals.Tests
 
         private readonly StringWriter m_Output = new StringWriter();
         private readonly TextWriter m_ConsoleOut = Console.Out;
+        private Task m_Run;
 
         public Match(int userPlayerIndex, IEnumerable<ICardModelMaster> deck, IReadOnlyList<ILeaderSkillMaster> leaderSkills,
                      bool isTutorial = false, ISituationView situationView = null)
@@ -70,24 +71,24 @@ namespace Fensalix.BoardGame.Animals.Tests
 
         public int Count(string fragment) => Lines.Count(line => line.Contains(fragment));
 
-        public Task Start() => Controller.Run().AsTask();
+        public Task Start() => m_Run = Controller.Run().AsTask();
 
         /// <summary>Hands the key in as soon as a menu is open to take it.</summary>
-        public static void Press(UnifiedKey.UI key)
+        public void Press(UnifiedKey.UI key)
         {
             var deadline = DateTime.UtcNow + s_Timeout;
             while (!MenuView.ProcessInput(new KeyInput(key)))
             {
                 Assert.True(DateTime.UtcNow < deadline, $"no menu took {key}");
-                System.Threading.Thread.Sleep(2);
+                Assert.False(m_Run.Wait(2), $"the match ended before {key}");
             }
         }
 
         /// <summary>Passes every remaining user turn until the match ends.</summary>
-        public static void PlayOut(Task run)
+        public void PlayOut()
         {
             var deadline = DateTime.UtcNow + s_Timeout;
-            while (!run.Wait(2))
+            while (!m_Run.Wait(2))
             {
                 Assert.True(DateTime.UtcNow < deadline, "the match did not end");
                 MenuView.ProcessInput(new KeyInput(UnifiedKey.UI.Cancel));

@@ -42,20 +42,20 @@ namespace Fensalix.BoardGame.Animals.Tests
         {
             var skills = new ILeaderSkillMaster[] { new ScoreModifierLeaderSkillMaster(Match.Monkey, 1.5f), new ExtraTurnLeaderSkillMaster() };
             using var match = new Match(0, Match.Deck(9, 9, 9, 9), skills);
-            var run = match.Start();
+            match.Start();
 
-            Match.Press(Right);
-            Match.Press(Decide);
-            Match.Press(Right);
-            Match.Press(Decide);
-            Match.Press(Right);
-            Match.Press(Right);
-            Match.Press(Decide);
+            match.Press(Right);
+            match.Press(Decide);
+            match.Press(Right);
+            match.Press(Decide);
+            match.Press(Right);
+            match.Press(Right);
+            match.Press(Decide);
             // Next turn: into field select, back out of it, then pass from the hand menu.
-            Match.Press(Decide);
-            Match.Press(Cancel);
-            Match.Press(Cancel);
-            Match.PlayOut(run);
+            match.Press(Decide);
+            match.Press(Cancel);
+            match.Press(Cancel);
+            match.PlayOut();
 
             var lines = match.Lines.ToList();
             string FocusedCard(string focusLine, string cardPrefix) => lines.Skip(lines.IndexOf(focusLine)).First(line => line.StartsWith(cardPrefix)).Substring(8);
@@ -112,18 +112,18 @@ namespace Fensalix.BoardGame.Animals.Tests
             bool Accepted(ConditionType type, int arg = 0) => context.IsAccepted(new Condition(type, arg));
 
             Assert.True(Accepted(ConditionType.BoardGameStart));
-            var run = match.Start();
-            for (var i = 0; i < userSkillIndex; i++) Match.Press(Right);
-            Match.Press(Decide);
+            match.Start();
+            for (var i = 0; i < userSkillIndex; i++) match.Press(Right);
+            match.Press(Decide);
 
-            Match.Press(Left);
+            match.Press(Left);
             Assert.True(Accepted(ConditionType.BoardGameRoundStart, 1));
             Assert.True(Accepted(ConditionType.BoardGameHandOpened));
             Assert.True(Accepted(ConditionType.BoardGamePlayerScoreEven));
 
-            Match.Press(Decide);
-            Match.Press(Decide);
-            Match.Press(Left);
+            match.Press(Decide);
+            match.Press(Decide);
+            match.Press(Left);
             Assert.True(Accepted(ConditionType.BoardGamePlayerCardChanged));
             Assert.True(Accepted(ConditionType.BoardGameOpponentCardChanged) || Accepted(ConditionType.BoardGameLeaderSkillMotionOpponent));
             context.AdvanceTime(0.5f);
@@ -131,12 +131,12 @@ namespace Fensalix.BoardGame.Animals.Tests
             Assert.False(Accepted(ConditionType.BoardGameOpponentCardChanged) || Accepted(ConditionType.BoardGameLeaderSkillMotionOpponent));
 
             // Pass on into the second round, until the first round's stocks are scored.
-            Match.Press(Cancel);
-            Match.Press(Cancel);
-            Match.Press(Left);
+            match.Press(Cancel);
+            match.Press(Cancel);
+            match.Press(Left);
             Assert.True(Accepted(scorePosition));
 
-            Match.PlayOut(run);
+            match.PlayOut();
             Assert.True(Accepted(ConditionType.BoardGameFinish));
             Assert.True(Accepted(ConditionType.BoardGameScoreCalculated));
             Assert.True(Accepted(ConditionType.BoardGameRoundFinishStart, 3));

@@ -2,8 +2,6 @@
 // work on to System.Reactive. Subscribe(Action) comes from System.Reactive (namespace System).
 using System;
 using System.Reactive.Subjects;
-using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace UniRx
@@ -34,21 +32,21 @@ namespace UniRx
         }
     }
 
-    /// <summary>Delivers the last value on completion; awaiting it resumes on the thread pool.</summary>
+    /// <summary>Delivers the last value on completion; an awaiting caller resumes at once, on the completing thread.</summary>
     public sealed class AsyncSubject<T> : SubjectBase<T>
     {
-        public AsyncSubject() : base(new System.Reactive.Subjects.AsyncSubject<T>())
+        private readonly System.Reactive.Subjects.AsyncSubject<T> m_Subject;
+
+        public AsyncSubject() : this(new System.Reactive.Subjects.AsyncSubject<T>())
         {
         }
 
-        public TaskAwaiter<T> GetAwaiter()
+        private AsyncSubject(System.Reactive.Subjects.AsyncSubject<T> subject) : base(subject)
         {
-            var source = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            this.Subscribe(value => source.TrySetResult(value),
-                           error => source.TrySetException(error),
-                           () => source.TrySetException(new InvalidOperationException("The subject completed without a value.")));
-            return source.Task.GetAwaiter();
+            m_Subject = subject;
         }
+
+        public System.Reactive.Subjects.AsyncSubject<T> GetAwaiter() => m_Subject.GetAwaiter();
     }
 
     public sealed class CompositeDisposable : IDisposable
