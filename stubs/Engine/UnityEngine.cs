@@ -115,11 +115,12 @@ namespace UnityEngine
 
     public static class Random
     {
+        private static readonly object s_Lock = new object();
         private static System.Random s_Random = new System.Random();
 
         public static void InitState(int seed)
         {
-            lock (typeof(Random))
+            lock (s_Lock)
             {
                 s_Random = new System.Random(seed);
             }
@@ -128,7 +129,7 @@ namespace UnityEngine
         /// <summary>An integer from minInclusive up to, but not including, maxExclusive.</summary>
         public static int Range(int minInclusive, int maxExclusive)
         {
-            lock (typeof(Random))
+            lock (s_Lock)
             {
                 return maxExclusive <= minInclusive ? minInclusive : s_Random.Next(minInclusive, maxExclusive);
             }
