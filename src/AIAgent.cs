@@ -59,7 +59,12 @@ namespace Fensalix.BoardGame.Animals.Controller
                 .Subscribe(_ => Determine())
                 .AddTo(m_Disposable);
             
-            return await m_ResultSubject;
+            // A cancelled turn drops the pending timer and ends the wait as cancelled.
+            var resultSubject = m_ResultSubject;
+            using (cancellationToken.Register(() => { m_Disposable.Clear(); resultSubject.OnError(new OperationCanceledException(cancellationToken)); }))
+            {
+                return await m_ResultSubject;
+            }
         }
 
         private void Determine()

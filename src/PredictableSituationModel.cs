@@ -81,8 +81,10 @@ namespace Fensalix.BoardGame.Animals.Controller
         public void ChangeCard(int fieldCardIndex, int playerIndex, int playerHandIndex)
         {
             var fieldCard = m_FieldModel.CardList[fieldCardIndex];
+            var handCard = m_PlayerList[playerIndex].HandList[playerHandIndex];
 
             m_PlayerList[playerIndex].SetHandCard(playerHandIndex, fieldCard);
+            m_FieldModel.SetCard(fieldCardIndex, handCard);
         }
     }
 }
