@@ -34,10 +34,10 @@ namespace Fensalix.BoardGame.Animals.Controller
         private bool m_isScoreCalculated;
         private bool m_isHandOpened;
         /// <summary>
-        /// Holds the changed card's type, not a slot position; -1 means no change is pending.
+        /// -1 means no change is pending.
         /// </summary>
-        private int m_PlayerChangedCardIndex = -1;
-        private int m_OpponentChangedCardIndex = -1;
+        private int m_PlayerChangedCardType = -1;
+        private int m_OpponentChangedCardType = -1;
         private bool m_isPlayerAllCardChanged;
         private bool m_isOpponentAllCardChanged;
         private bool m_isPlayerPassed;
@@ -73,8 +73,8 @@ namespace Fensalix.BoardGame.Animals.Controller
                     // starts a new window.
                     m_PlayerActTriggerDuration = 0;
 
-                    m_PlayerChangedCardIndex = -1;
-                    m_OpponentChangedCardIndex = -1;
+                    m_PlayerChangedCardType = -1;
+                    m_OpponentChangedCardType = -1;
                     m_isPlayerAllCardChanged = false;
                     m_isOpponentAllCardChanged = false;
                     m_isPlayerPassed = false;
@@ -98,8 +98,8 @@ namespace Fensalix.BoardGame.Animals.Controller
             m_FinishStartedRoundIndex = -1;
             m_isScoreCalculated = false;
             m_isHandOpened = false;
-            m_PlayerChangedCardIndex = -1;
-            m_OpponentChangedCardIndex = -1;
+            m_PlayerChangedCardType = -1;
+            m_OpponentChangedCardType = -1;
             m_isPlayerAllCardChanged = false;
             m_isOpponentAllCardChanged = false;
             m_isPlayerPassed = false;
@@ -136,17 +136,17 @@ namespace Fensalix.BoardGame.Animals.Controller
                 case ConditionType.BoardGameHandOpened:
                     return m_isHandOpened;
                 case ConditionType.BoardGamePlayerCardChanged:
-                    return m_PlayerChangedCardIndex >= 0;
+                    return m_PlayerChangedCardType >= 0;
                 case ConditionType.BoardGameOpponentCardChanged:
-                    return m_OpponentChangedCardIndex >= 0;
+                    return m_OpponentChangedCardType >= 0;
                 case ConditionType.BoardGamePlayerAllCardChanged:
                     return m_isPlayerAllCardChanged;
                 case ConditionType.BoardGameOpponentAllCardChanged:
                     return m_isOpponentAllCardChanged;
                 case ConditionType.BoardGamePlayerCardIndex:
-                    return m_PlayerChangedCardIndex >= 0 && m_PlayerChangedCardIndex == element.ArgList[0];
+                    return m_PlayerChangedCardType >= 0 && m_PlayerChangedCardType == element.ArgList[0];
                 case ConditionType.BoardGameOpponentCardIndex:
-                    return m_OpponentChangedCardIndex >= 0 && m_OpponentChangedCardIndex == element.ArgList[0];
+                    return m_OpponentChangedCardType >= 0 && m_OpponentChangedCardType == element.ArgList[0];
                 case ConditionType.BoardGamePlayerCardTypeLost:
                     return false; // 補助メモリの件数によって変わるが、コントローラは件数を持っていない
                 case ConditionType.BoardGameOpponentCardTypeLost:
@@ -215,9 +215,9 @@ namespace Fensalix.BoardGame.Animals.Controller
                         SetPlayerActionTriggerDuration();
 
                         if(action.PlayerIndex == 0)
-                            m_PlayerChangedCardIndex = actionChangeCard.CardFromField.Master.Type;
+                            m_PlayerChangedCardType = actionChangeCard.CardFromField.Master.Type;
                         else
-                            m_OpponentChangedCardIndex = actionChangeCard.CardFromField.Master.Type;
+                            m_OpponentChangedCardType = actionChangeCard.CardFromField.Master.Type;
                         break;
                     }
                 case IPlayerActionChangeAll _:
