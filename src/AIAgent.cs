@@ -192,12 +192,12 @@ namespace Fensalix.BoardGame.Animals.Controller
             // 変更しない場合のスコアを求める
             bool isPass = false;
             // Score of the current board without any swap, to compare with the best swap.
-            int messScore = SituationModel.CalculateProgressingScore(PlayerIndex).PlayerScoreList[PlayerIndex].Point;
+            int passScore = SituationModel.CalculateProgressingScore(PlayerIndex).PlayerScoreList[PlayerIndex].Point;
 
             // パスできまり
-            if (Turn.IsPassEnabled && messScore >= maxScore)
+            if (Turn.IsPassEnabled && passScore >= maxScore)
             {
-                maxScore = messScore;
+                maxScore = passScore;
                 isPass = true;
             }
 

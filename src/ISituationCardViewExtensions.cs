@@ -316,7 +316,6 @@ namespace Fensalix.BoardGame.Animals.Controller
                 view.PlayHandToStockAnimation(playerIndex, localIndexToGlobalInfoMap.ToLookup(pair => pair.Key, pair => pair.Value), cancellationToken).Forget();
 
                 await animator.PlayAnimation("HandToStock", null, cancellationToken);
-                _ = cancellationToken.IsCancellationRequested;
             }
             else
             {

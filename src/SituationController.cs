@@ -74,12 +74,12 @@ namespace Fensalix.BoardGame.Animals.Controller
                 if (roundIndex == Args.RoundCount)
                 {
                     //ラ・スカイ保持者は最終ターンに2回目をやる
-                    if (m_ActiveLeaderSkills.TryGetValue(0, out var m) && m is IExtraTurnLeaderSkill)
+                    if (m_ActiveLeaderSkills.TryGetValue(0, out var player0Skill) && player0Skill is IExtraTurnLeaderSkill)
                     {
                         turnPlayerOrder.Add(0);
                     }
 
-                    if (m_ActiveLeaderSkills.TryGetValue(1, out var a) && a is IExtraTurnLeaderSkill)
+                    if (m_ActiveLeaderSkills.TryGetValue(1, out var player1Skill) && player1Skill is IExtraTurnLeaderSkill)
                     {
                         turnPlayerOrder.Add(1);
                     }
@@ -114,11 +114,11 @@ namespace Fensalix.BoardGame.Animals.Controller
                 // step each.
                 for (var i = 0; i < 4; i++)
                 {
-                    var turnIndex = i;
+                    var descriptionIndex = i;
                 
                     yield return new AsyncState(token =>
                     {
-                        return DescriptionTutorial(turnIndex, token);
+                        return DescriptionTutorial(descriptionIndex, token);
                     });
                 }
             }

@@ -67,8 +67,7 @@ namespace Fensalix.BoardGame.Animals.Controller
         private async UniTask InputAsync(CancellationToken token)
         {
             // プレイヤー行動取得。
-            IExecutablePlayerAction i = await Args.PlayerAgent.DetermineInputAsync(Args.Model, m_Turn, token);
-            m_Action = i;
+            m_Action = await Args.PlayerAgent.DetermineInputAsync(Args.Model, m_Turn, token);
         }
 
         /// <summary>
